@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace GTA
@@ -25,11 +24,10 @@ namespace GTA
             KeyUp?.Invoke(this, new KeyEventArgs(key));
         }
 
-        /// <summary>Waits until Interval has passed since the last tick, then ticks.</summary>
+        /// <summary>Ticks once Interval has passed since the last tick; the frame goes on without it before.</summary>
         internal void DoTick()
         {
-            TimeSpan wait = lastTick.AddMilliseconds(Interval) - DateTime.Now;
-            if (wait > TimeSpan.Zero) { Thread.Sleep(wait); }
+            if (DateTime.Now < lastTick.AddMilliseconds(Interval)) { return; }
             lastTick = DateTime.Now;
             Tick?.Invoke(this, EventArgs.Empty);
         }

@@ -38,8 +38,8 @@ namespace GTA
             }
         }
 
-        /// <summary>"DAY HOUR MINUTE" sets the clock, a key name presses that key; then every
-        /// script is ticked.</summary>
+        /// <summary>Each line is one frame: "DAY HOUR MINUTE" sets the clock, a key name presses
+        /// that key; then every script is ticked. A *_THIS_FRAME value lasts that frame alone.</summary>
         public static void Run(string line)
         {
             string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -58,6 +58,10 @@ namespace GTA
             else if (words.Length > 0)
             {
                 Console.WriteLine("error: not DAY HOUR MINUTE nor a key name: " + line);
+            }
+            foreach (Hash hash in Enum.GetValues(typeof(Hash)))
+            {
+                if (hash.ToString().EndsWith("_THIS_FRAME")) { Function.Values.Remove(hash); }
             }
             scripts.ForEach(script => script.DoTick());
         }
