@@ -54,9 +54,8 @@ namespace MinoVan
             Tick += OnTick;
             KeyDown += OnKeyDown;
             KeyUp += OnKeyUp;
-            // OnTick runs every 2000 ms, so a change of game hour is noticed within about two
-            // seconds.
-            Interval = 2000;
+            // OnTick runs every frame, as the density multipliers below last one frame.
+            Interval = 0;
             // General settings
             debug = config.GetValue("Settings", "debug", false);
             superdebug = config.GetValue("Supersettings", "superdebug", false);
@@ -83,11 +82,17 @@ namespace MinoVan
             hour = Function.Call<int>(Hash.GET_CLOCK_HOURS);
 
             // Traffic values are recalculated only when the day or hour differs from the last
-            // call; ticks within the same hour do nothing.
+            // call; ticks within the same hour only set the per-frame multipliers again.
             if (has_time_changed(day, hour))
             {
                 changeTrafficMode(day, hour);
             }
+            // These multipliers last one frame, so they are set again on every tick.
+            Function.Call(Hash.SET_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME, vehDensity);
+            Function.Call(Hash.SET_PED_DENSITY_MULTIPLIER_THIS_FRAME, pedDensity);
+            Function.Call(Hash.SET_PARKED_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME, parkDensity);
+            Function.Call(Hash.SET_RANDOM_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME, 1.0);
+            Function.Call(Hash.SET_SCENARIO_PED_DENSITY_MULTIPLIER_THIS_FRAME, 1.0);
 
         }
 
@@ -331,11 +336,6 @@ namespace MinoVan
             Function.Call(Hash.SET_GARBAGE_TRUCKS, (is_garbage_day && is_garbage_hour)); 
             Function.Call(Hash.SET_VEHICLE_POPULATION_BUDGET, vehBudget); // budget value between 1 and 3
             Function.Call(Hash.SET_PED_POPULATION_BUDGET, popBudget); // budget value between 1 and 3
-            Function.Call(Hash.SET_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME, vehDensity);
-            Function.Call(Hash.SET_PED_DENSITY_MULTIPLIER_THIS_FRAME, pedDensity);
-            Function.Call(Hash.SET_PARKED_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME, parkDensity);
-            Function.Call(Hash.SET_RANDOM_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME, 1.0);
-            Function.Call(Hash.SET_SCENARIO_PED_DENSITY_MULTIPLIER_THIS_FRAME, 1.0);
 
 
             if (debug) { UI.Notify("Changed traffic mode with following values: \nVehicle density: " + vehDensity 

@@ -44,14 +44,16 @@ namespace MinoVan.Tests
         }
 
         [Fact]
-        public void TrafficIsSetOnceAnHourFromDayAndHour()
+        public void TrafficIsSetOnceAnHourFromDayAndHourAndItsDensitiesEveryFrame()
         {
             Play(Steady, "5 21 0");
             AssertTraffic(1.1, 1.0, 0.7, 2, 2);
             Assert.Equal(true, Function.Values[Hash.SET_CREATE_RANDOM_COPS]);
-            Function.Values.Remove(Hash.SET_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME);
+            Function.Values.Remove(Hash.SET_VEHICLE_POPULATION_BUDGET);
             Host.Run("5 21 30");
-            Assert.False(Function.Values.ContainsKey(Hash.SET_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME));
+            Assert.False(Function.Values.ContainsKey(Hash.SET_VEHICLE_POPULATION_BUDGET));
+            Assert.Equal(1.1, Value(Hash.SET_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME), 6);
+            Assert.Equal(1.0, Value(Hash.SET_SCENARIO_PED_DENSITY_MULTIPLIER_THIS_FRAME), 6);
         }
 
         [Fact]
