@@ -14,7 +14,7 @@ namespace MinoVan
         bool debug;
         int minute;
         int day;
-        int dayold;
+        int dayold = -1;
         int hour;
         int hourold;
 
